@@ -154,6 +154,7 @@ namespace ApServerProvider
         /// <returns></returns>
         public DateTime GetServerTime()
         {
+            this.CheckIsValid();
             return _dbProxy.GetServerTime();
         }
         /// <summary>

@@ -343,15 +343,16 @@ namespace ApServerProvider
                     }
                 }
             }
+            string sqlQuery = sqlSelect;
             if (isBlock) //区块传输
             {
                 if (ValueList != null)
                 {
-                    _proxy.GetQuerySQL(sqlSelect, strKeys, ValueList, iMethod);
+                    sqlQuery = _proxy.GetQuerySQL(sqlSelect, strKeys, ValueList, iMethod);
                 }
             }
 
-            ext = ClientLib.ExecuteExchTable(TableName, TableKeys, sqlSelect);
+            ext = ClientLib.ExecuteExchTable(TableName, TableKeys, sqlQuery);
             PackData(ext);
 
             ext.TableName = TableName;
@@ -838,6 +839,7 @@ namespace ApServerProvider
             {
                 TableRowDeleteEventArgs args = new TableRowDeleteEventArgs(guid);
                 OnTableRowDelete(args);
+                isOK = args.VailDataOK;
                 DataTable dt = _proxy.GetDataTable(
                                 " select * from " + TableName
                            + " where guid='" + SqlValue(guid) + "'"
