@@ -17,3 +17,4 @@ nohup mono stubs/ApServer/bin/Debug/net48/ApServer.exe > apserver.log 2>&1 &
 echo $! > apserver.pid
 for i in $(seq 30); do grep -q listening apserver.log && break; sleep 1; done
 cat apserver.log
+grep -q listening apserver.log
