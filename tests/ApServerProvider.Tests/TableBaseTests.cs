@@ -1,0 +1,182 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using Garravik.Framework;
+using Xunit;
+
+namespace ApServerProvider.Tests
+{
+    /// <summary>
+    /// Jobs 13-15 and 19-21 through TableBase: reading, saving with numbers and sequences, deleting.
+    /// </summary>
+    [Collection("server")]
+    public class TableBaseTests
+    {
+        private static string Seqs(ExchTable ext)
+        {
+            return string.Join(",", ext.DataTable.Rows.Cast<DataRow>().Select(r => r["seq_no"].ToString()));
+        }
+
+        private static string Insert(string table, string columns, string values)
+        {
+            string guid = Guid.NewGuid().ToString();
+            ClientLib.ApProxy.ExecuteNonQuery("insert into " + table + " (guid, " + columns + ") values ('" + guid + "', " + values + ")");
+            return guid;
+        }
+
+        private static ExchTable NewRow(string table, params string[] columnsAndValues)
+        {
+            ExchTable ext = ClientLib.ExecuteExchTable(table);
+            ext.PreInsert();
+            for (int i = 0; i < columnsAndValues.Length; i += 2)
+            {
+                ext[columnsAndValues[i]] = columnsAndValues[i + 1];
+            }
+            return ext;
+        }
+
+        [Fact]
+        public void TablesAreReadInOrderBlockByBlock()
+        {
+            ClientLib.ApProxy.ExecuteNonQuery("insert into tst_line (doc_no, seq_no, item) values " +
+                string.Join(", ", Enumerable.Range(1, 60).Select(i => "('D19', '" + i.ToString("0000") + "', 'I" + i + "')")));
+            LineTable lines = new LineTable();
+            Assert.Equal(60, lines.GetData("D19", null, null, TagDBMoveMethod.First).Count);
+            Assert.Equal("0002", Seqs(lines.GetData("D19", null, "item = 'I2'", TagDBMoveMethod.First)));
+            ExchTable first = lines.GetData("D19", "D19,0000", null, TagDBMoveMethod.First);
+            Assert.Equal(string.Join(",", Enumerable.Range(1, 50).Select(i => i.ToString("0000"))), Seqs(first));
+            ExchTable next = lines.GetData("D19", "D19,0050", null, TagDBMoveMethod.Next);
+            Assert.Equal(string.Join(",", Enumerable.Range(51, 10).Select(i => i.ToString("0000"))), Seqs(next));
+            Assert.Equal("0051", next.GetString("seq_no"));
+            ExchTable prev = lines.GetData("D19", "D19,0051", null, TagDBMoveMethod.Prev);
+            Assert.Equal(Seqs(first), Seqs(prev));
+            Assert.Equal("0050", prev.GetString("seq_no"));
+            Assert.Equal("0060", lines.GetData("D19", "D19,0000", null, TagDBMoveMethod.Last).GetString("seq_no"));
+            lines.TableOrder = "seq_no desc";
+            Assert.Equal("0060", lines.GetData("D19", null, null, TagDBMoveMethod.First).GetString("seq_no"));
+
+            Assert.Equal(50, lines.GetBrow("", "doc_no = 'D19'", TagDBMoveMethod.First, true).Count);
+            ExchTable brow = lines.GetBrow(null, "doc_no = 'D19'", TagDBMoveMethod.First, false);
+            Assert.Equal(60, brow.Count);
+            Assert.Equal("select * from tst_line where (doc_no = 'D19')", brow.SqlSplit.SqlSelect);
+            ExchTable key = lines.GetKeyVal("D19,0007");
+            Assert.Equal("I7", key.GetString("item"));
+
+            lines.TableSchema += (sender, ext) => ext.DataTable.Columns.Add("item_lower");
+            lines.TableRowPack += (sender, row) => row["item_lower"] = row["item"].ToString().ToLower();
+            Assert.Equal("i7", lines.GetGuid(key.GetString("guid")).GetString("item_lower"));
+        }
+
+        [Fact]
+        public void SaveDataInsertsUpdatesAndStopsOnAFailedCheck()
+        {
+            DocTable docs = new DocTable();
+            docs.SaveData(NewRow("tst_doc", "doc_no", "D20", "cust", "C20"));
+            Assert.Equal("TESTER", Server.Scalar("select rtd_user from tst_doc where doc_no = 'D20'"));
+            ExchTable saved = docs.GetKeyVal("D20");
+            saved["cust"] = "C20b";
+            docs.SaveData(saved);
+            Assert.Equal("C20b", Server.Scalar("select cust from tst_doc where doc_no = 'D20'"));
+            Assert.Equal("TESTER", Server.Scalar("select rtd_luser from tst_doc where doc_no = 'D20'"));
+
+            TagEditMode checkedMode = TagEditMode.Browser;
+            docs.TableRowCheck += (sender, e) =>
+            {
+                checkedMode = e.EditMode;
+                e.VailDataOK = e.DataRow["cust"].ToString() != "BAD";
+            };
+            saved["cust"] = "BAD";
+            Assert.Null(docs.SaveData(saved));
+            Assert.Equal(TagEditMode.Edit, checkedMode);
+            Assert.Equal("C20b", Server.Scalar("select cust from tst_doc where doc_no = 'D20'"));
+        }
+
+        [Fact]
+        public void TableBaseExecuteUpdateSavesSeveralRows()
+        {
+            ExchTable ext = NewRow("tst_doc", "doc_no", "E13a");
+            ext.PreInsert();
+            ext["doc_no"] = "E13b";
+            new DocTable().ExecuteUpdate(ext);
+            Assert.Equal(2, Server.Query("select * from tst_doc where doc_no in ('E13a', 'E13b') and org_no = 'ORG1'").Rows.Count);
+        }
+
+        [Fact]
+        public void SaveDataNumbersNewRows()
+        {
+            DocTable docs = new DocTable();
+            docs.TabSysNo = "doc_no";
+            docs.TabSysKey = "doc_no";
+            docs.TabSysDate = "doc_date";
+            docs.TabSysCode = "SO";
+            docs.TabSysId = "S14";
+            Assert.Equal("SO202612010001", docs.SaveData(NewRow("tst_doc", "doc_date", "2026/12/01")).GetString("doc_no"));
+            Assert.Equal("SO202612010002", docs.SaveData(NewRow("tst_doc", "doc_date", "2026/12/01")).GetString("doc_no"));
+        }
+
+        [Fact]
+        public void SequenceNumbersStayInOrderWhenARowIsDeleted()
+        {
+            LineTable lines = new LineTable();
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.Equal((i + 1).ToString("0000"), lines.SaveData(NewRow("tst_line", "doc_no", "D15S", "item", "I" + i)).GetString("seq_no"));
+            }
+            Assert.True(lines.Delete(lines.GetKeyVal("D15S,0002").GetString("guid")));
+            Assert.Equal("0001,0002", Seqs(lines.GetData("D15S", null, null, TagDBMoveMethod.First)));
+            Assert.Equal("0002", Server.Scalar("select seq_no from tst_line where doc_no = 'D15S' and item = 'I2'"));
+        }
+
+        [Fact]
+        public void DeleteRemovesRowsAndDetailsAndRecordsThem()
+        {
+            string guid = Insert("tst_doc", "doc_no", "'E21'");
+            Insert("tst_line", "doc_no, seq_no", "'E21', '0001'");
+            DocTable docs = new DocTable();
+            docs.TabDetail = "tst_line";
+            string deleted = null;
+            docs.TableRowDelete += (sender, e) => deleted = e.DeleteGuid;
+            Assert.True(docs.Delete(guid));
+            Assert.Equal(guid, deleted);
+            Assert.Null(Server.Scalar("select guid from tst_line where doc_no = 'E21'"));
+            Assert.Equal("tst_doc", Server.Scalar("select tab_name from mesres01h where tab_vals = '" + guid + "'"));
+
+            Assert.True(docs.Delete(docs.GetGuid(Insert("tst_doc", "doc_no", "'E21b'"))));
+            Assert.True(docs.Delete(null, Insert("tst_doc", "doc_no", "'E21c'")));
+            Insert("tst_doc", "doc_no", "'E21e'");
+            Assert.True(docs.Delete(docs.GetKeyVal("E21e"), null));
+            Insert("tst_doc", "doc_no, cust", "'E21d', 'C21'");
+            docs.Delete("tst_doc", "doc_no,cust", "E21d,C21");
+            Assert.Null(Server.Scalar("select guid from tst_doc where doc_no like 'E21%'"));
+            Assert.Equal("doc_no,cust", Server.Scalar("select tab_keys from mesres01h where tab_vals = 'E21d,C21'"));
+        }
+
+        [Fact]
+        public void DeleteIsRefusedByAClosedPeriodAUsedRowOrTheDeleteEvent()
+        {
+            ClientLib.ApProxy.ExecuteNonQuery("insert into maesys18h values ('S21', '2026/11/30', '2026/12/31')");
+            Insert("tst_doc", "doc_no, doc_date", "'D21C', '2026/11/15'");
+            string line = Insert("tst_line", "doc_no, seq_no", "'D21C', '0001'");
+            LineTable lines = new LineTable();
+            lines.TableH = new DocTable();
+            lines.TableH.TabSysId = "S21";
+            lines.TableH.TabSysDate = "doc_date";
+            Assert.Equal("系统已关帐单据不可异动!!", Assert.Throws<Exception>(() => lines.Delete(line)).Message);
+            Assert.Contains("系统已关帐单据不可异动!!", File.ReadAllText(Path.Combine("c:", "DBAccessError.Log")));
+
+            ClientLib.ApProxy.ExecuteNonQuery("insert into messys12d3 values ('tst_doc', 'cust', 'tst_line', 'item')");
+            Insert("tst_line", "doc_no, item", "'D21X', 'C21F'");
+            string used = Insert("tst_doc", "doc_no, cust", "'D21F', 'C21F'");
+            DocTable docs = new DocTable();
+            Assert.Equal("此笔资料有使用不得删除!!", Assert.Throws<Exception>(() => docs.Delete(used)).Message);
+            Assert.Contains("此笔资料有使用不得删除!!", File.ReadAllText(Path.Combine("c:", "DBAccessError.Log")));
+
+            string kept = Insert("tst_doc", "doc_no", "'D21K'");
+            docs.TableRowDelete += (sender, e) => e.VailDataOK = false;
+            Assert.False(docs.Delete(kept));
+            Assert.Equal(3, Convert.ToInt32(Server.Scalar("select count(*) from tst_doc where doc_no in ('D21C', 'D21F', 'D21K')")));
+            Assert.NotNull(Server.Scalar("select guid from tst_line where guid = '" + line + "'"));
+        }
+    }
+}
