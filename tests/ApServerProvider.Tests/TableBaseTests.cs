@@ -164,6 +164,13 @@ namespace ApServerProvider.Tests
             lines.TableH.TabSysDate = "doc_date";
             Assert.Equal("系统已关帐单据不可异动!!", Assert.Throws<Exception>(() => lines.Delete(line)).Message);
             Assert.Contains("系统已关帐单据不可异动!!", File.ReadAllText(Path.Combine("c:", "DBAccessError.Log")));
+            DocTable closing = new DocTable();
+            closing.TabSysId = "S21";
+            closing.TabSysDate = "doc_date";
+            DataTable dates = new DataTable();
+            dates.Columns.Add("doc_date");
+            Assert.False(closing.ChkClsd(dates.Rows.Add("2026/12/10")));
+            Assert.Throws<Exception>(() => closing.ChkClsd(dates.Rows.Add("2027/01/05")));
 
             ClientLib.ApProxy.ExecuteNonQuery("insert into messys12d3 values ('tst_doc', 'cust', 'tst_line', 'item')");
             Insert("tst_line", "doc_no, item", "'D21X', 'C21F'");
