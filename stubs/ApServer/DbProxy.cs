@@ -260,7 +260,7 @@ namespace ApServer
                 foreach (DictionaryEntry p in parameters)
                 {
                     string name = p.Key.ToString();
-                    cmd.Parameters.AddWithValue(name.StartsWith("@") ? name : "@" + name, Flag(p.Value) ?? DBNull.Value);
+                    cmd.Parameters.AddWithValue(name.StartsWith("@") ? name : "@" + name, Flag(p.Value));
                 }
             }
             return cmd;
@@ -339,13 +339,16 @@ namespace ApServer
         private static string Parameter(MySqlCommand cmd, object value)
         {
             string name = "@p" + cmd.Parameters.Count;
-            cmd.Parameters.AddWithValue(name, Flag(value) ?? DBNull.Value);
+            cmd.Parameters.AddWithValue(name, Flag(value));
             return name;
         }
 
+        /// <summary>
+        /// 参数值: bool 为 "Y"/"N", null 为 DBNull
+        /// </summary>
         private static object Flag(object value)
         {
-            return value is bool ? ((bool)value ? "Y" : "N") : value;
+            return value is bool ? ((bool)value ? "Y" : "N") : value ?? DBNull.Value;
         }
 
         /// <summary>
@@ -354,7 +357,7 @@ namespace ApServer
         private static string Literal(object value)
         {
             value = Flag(value);
-            if (value == null || value is DBNull)
+            if (value is DBNull)
             {
                 return "null";
             }
