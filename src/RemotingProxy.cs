@@ -131,7 +131,7 @@ namespace ApServerProvider
         /// </summary>
         ~RemotingProxy()
         {
-            if (_dbProxy != null)
+            if (_dbProxy != null && !Environment.HasShutdownStarted)
                 _dbProxy.Dispose();
         }
 

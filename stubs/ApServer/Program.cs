@@ -24,6 +24,7 @@ namespace ApServer
             props["bindTo"] = ConfigurationManager.AppSettings["BindTo"];
             BinaryServerFormatterSinkProvider serverSink = new BinaryServerFormatterSinkProvider();
             serverSink.TypeFilterLevel = TypeFilterLevel.Full;
+            serverSink.Next = new ErrorSink();
             ChannelServices.RegisterChannel(new TcpChannel(props, new BinaryClientFormatterSinkProvider(), serverSink), false);
             string connection = ConfigurationManager.ConnectionStrings["ApServer"].ConnectionString;
             RemotingServices.Marshal(new ApFactory(connection), "ApFactory", typeof(IFactory));
