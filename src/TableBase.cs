@@ -26,7 +26,7 @@ namespace ApServerProvider
         private string m_tableView;
         public string TableKeys;
         public string TableOrder;
-        private bool _flgSchema = false;
+        private bool _flgSchema = true;
         //db 元件主键
         private string m_tableHKey;
         //db 元件预设唯一值
@@ -599,7 +599,6 @@ namespace ApServerProvider
                         {
                             string keys = existChk[0];
                             string sit_name = existChk[1];
-                            int guid = System.Convert.ToInt32(ext["guid"]);
                             string _sql = "select guid from " + TableName + " where 1=1 ";
                             string[] ssKey = keys.Split(',');
                             foreach (string member in ssKey)
@@ -607,8 +606,8 @@ namespace ApServerProvider
                                 string value = ext[member].ToString();
                                 _sql = _sql + " and " + member + "='" + SqlValue(value) + "'";
                             }
-                            int is_exist = Convert.ToInt32(_proxy.GetScalar(_sql));
-                            if (is_exist > 0)
+                            object is_exist = _proxy.GetScalar(_sql);
+                            if (is_exist != null)
                             {
                                 FrameError fe = new FrameError(sit_name + ":不可重复!");
                                 throw new Exception(fe.Msg);
@@ -1212,7 +1211,7 @@ namespace ApServerProvider
         {
             _flgSchema = false;
             string xmlName = "tb." + TableName + ".xml";
-            string fileName = Directory.GetCurrentDirectory() + "\\tbxml\\" + xmlName;
+            string fileName = Path.Combine(Directory.GetCurrentDirectory(), "tbxml", xmlName);
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
 

@@ -93,6 +93,47 @@ namespace ApServerProvider.Tests
         }
 
         [Fact]
+        public void SaveDataRefusesARepeatedKey()
+        {
+            UniqueDocTable docs = new UniqueDocTable();
+            docs.SaveData(NewRow("tst_doc", "doc_no", "D20U", "cust", "C1"));
+            Exception e = Assert.Throws<Exception>(() => docs.SaveData(NewRow("tst_doc", "doc_no", "D20U", "cust", "C2")));
+            Assert.Equal("单号:不可重复!", e.Message);
+            Assert.Equal("C1", Server.Scalar("select group_concat(cust) from tst_doc where doc_no = 'D20U'"));
+        }
+
+        [Fact]
+        public void TheTablesDescriptionAddsLookedUpAndExpressionColumns()
+        {
+            Server.Run("create table tst_cust (cust_no varchar(30), cust_name varchar(30), city varchar(30))");
+            ClientLib.ApProxy.ExecuteNonQuery("insert into tst_cust values ('C1', 'Acme', 'Oslo'), ('C2', 'Zen', 'Rome')");
+            ClientLib.ApProxy.ExecuteNonQuery("insert into tst_doc (doc_no, cust) values ('X19a', 'C1'), ('X19b', 'C2'), ('X19c', 'C9')");
+            Directory.CreateDirectory("tbxml");
+            File.WriteAllText(Path.Combine("tbxml", "tb.tst_doc.xml"), "<table><keyref><fk keys=\"cust\" table=\"tst_cust\" " +
+                "vals=\"cust_name,city\" tblKeys=\"cust_no\" fkbFilter=\"\" fkaFilter=\"\" /></keyref><keyexp>" +
+                "<exp keys=\"label\" vals=\"doc_no + '/' + cust_name\" /></keyexp></table>");
+            try
+            {
+                DataTable docs = new DocTable().GetData(null, null, "doc_no like 'X19%'", TagDBMoveMethod.First).DataTable;
+                Assert.Equal("Acme,Zen,", string.Join(",", docs.Rows.Cast<DataRow>().Select(r => r["cust_name"])));
+                Assert.Equal("Oslo,Rome,", string.Join(",", docs.Rows.Cast<DataRow>().Select(r => r["city"])));
+                Assert.Equal("X19a/Acme,X19b/Zen,", string.Join(",", docs.Rows.Cast<DataRow>().Select(r => r["label"])));
+            }
+            finally
+            {
+                Directory.Delete("tbxml", true);
+            }
+        }
+
+        [Fact]
+        public void SqlErrorsReachTheCallerWithMariaDbsMessage()
+        {
+            Exception e = Assert.Throws<Exception>(() => new DocTable().GetData(null, null, "colour = 'red'", TagDBMoveMethod.First));
+            Assert.Contains("Unknown column 'colour'", e.Message);
+            Assert.Contains("Unknown column 'colour'", File.ReadAllText(Path.Combine("c:", "DBAccessError.Log")));
+        }
+
+        [Fact]
         public void TableBaseExecuteUpdateSavesSeveralRows()
         {
             ExchTable ext = NewRow("tst_doc", "doc_no", "E13a");
