@@ -63,7 +63,7 @@ namespace ApServerProvider
 
         public virtual DataTable GetWhere(string wheres, RemotingProxy.RecordStatus status)
         {
-            string strSql = "select * from " + TABLE_NAME + " " + wheres + this._remotingProxy.GetStatusString(status);
+            string strSql = "select * from " + TABLE_NAME + " " + wheres + " and" + this._remotingProxy.GetStatusString(status);
             return this._remotingProxy.GetDataTable(strSql);
         }
 
@@ -92,7 +92,7 @@ namespace ApServerProvider
                 return false;
 
             string sSql = "delete from " + this.TABLE_NAME + " " + wheres;
-            if (this._remotingProxy.ExecuteNonQuery(sSql) != 1)
+            if (this._remotingProxy.ExecuteNonQuery(sSql) < 1)
                 return false;
 
             return true;

@@ -49,7 +49,7 @@ namespace ApServerProvider
         public static DataTable FormControlsGet(string prog_no, string form_no)
         {
             string FieldNameList = "select guid,gb,tw,en, blank,  cmdbtn, col_index, datadef, datatype,lowerupper,datadig,dsp_name, enable, form_no, heigth, keyintype, lanauage, map_name, obj_bo, obj_left, obj_no, obj_top, obj_ty, prog_no, selectmode, tabindex, width, winkey, winlist, winselectkey, winselectval, winsource, wintitle, winwidth ";
-            switch (ApProxy.Language)
+            switch ((ApProxy.Language ?? string.Empty).ToUpper())
             {
                 case "GB":
                     FieldNameList += ",gb caption ";
@@ -260,7 +260,7 @@ namespace ApServerProvider
         /// <returns>结果DataTable</returns>
         public static DataTable ExecuteQuery(string sqlStrings)
         {
-            return _apProxy.GetDataTable(sqlStrings);
+            return ApProxy.GetDataTable(sqlStrings);
         }
 
         /// <summary>
@@ -271,7 +271,7 @@ namespace ApServerProvider
         /// <returns>结果DataTable</returns>
         public static DataTable ExecuteQuery(string ParamSQL, Hashtable ParamTable)
         {
-            return _apProxy.GetDataTable(ParamSQL, ParamTable);
+            return ApProxy.GetDataTable(ParamSQL, ParamTable);
         }
 
         /// <summary>
@@ -285,10 +285,10 @@ namespace ApServerProvider
         public static ExchTable ExecuteExchTable(string tabName, string keyList, string sqlStrings, TagDBMoveMethod LoadMethod)
         {
             ExchTable extable = new ExchTable(tabName, keyList);
-            DataTable dt = _apProxy.GetDataTable(sqlStrings);
+            DataTable dt = ApProxy.GetDataTable(sqlStrings);
             extable.Pack(dt, LoadMethod);
             extable.SqlString = sqlStrings;
-            extable.DataSchema = _apProxy.ExecuteSchema(tabName);
+            extable.DataSchema = ApProxy.ExecuteSchema(tabName);
             return extable;
         }
 
@@ -309,10 +309,10 @@ namespace ApServerProvider
                 sqlStrings = " select * from " + tabName;
             }
             sqlStrings += " where " + strWhere;
-            DataTable dt = _apProxy.GetDataTable(sqlStrings);
+            DataTable dt = ApProxy.GetDataTable(sqlStrings);
             extable.Pack(dt);
             extable.SqlString = sqlStrings;
-            extable.DataSchema = _apProxy.ExecuteSchema(tabName);
+            extable.DataSchema = ApProxy.ExecuteSchema(tabName);
             return extable;
         }
 
@@ -326,16 +326,16 @@ namespace ApServerProvider
         public static ExchTable ExecuteExchTable(string tabName, string keyList, string sqlStrings)
         {
             ExchTable extable = new ExchTable(tabName, keyList);
-            DataTable dt = _apProxy.GetDataTable(sqlStrings);
+            DataTable dt = ApProxy.GetDataTable(sqlStrings);
             extable.Pack(dt);
             extable.SqlString = sqlStrings;
-            extable.DataSchema = _apProxy.ExecuteSchema(tabName);
+            extable.DataSchema = ApProxy.ExecuteSchema(tabName);
             return extable;
         }
 
         public static ExchTable ExecuteExchTable(string tabName, string guid)
         {
-            DataTable schemaTable = _apProxy.ExecuteSchema(tabName);
+            DataTable schemaTable = ApProxy.ExecuteSchema(tabName);
             return ExecuteExchTable(tabName, guid, schemaTable);
         }
 
@@ -343,7 +343,7 @@ namespace ApServerProvider
         {
             ExchTable extable = new ExchTable(tabName, "guid");
             string sqlString = " select * from " + tabName + " where guid ='" + Literal(guid) + "'";
-            extable.DataTable = _apProxy.GetDataTable(sqlString);
+            extable.DataTable = ApProxy.GetDataTable(sqlString);
             extable.SqlString = sqlString;
             extable.DataSchema = tabSchema;
             return extable;
@@ -358,9 +358,9 @@ namespace ApServerProvider
         {
             ExchTable extable = new ExchTable(tabName, "");
             string sqlString = " select * from " + tabName + " where 1=0 ";
-            extable.DataTable = _apProxy.GetDataTable(sqlString);
+            extable.DataTable = ApProxy.GetDataTable(sqlString);
             extable.SqlString = sqlString;
-            extable.DataSchema = _apProxy.ExecuteSchema(tabName);
+            extable.DataSchema = ApProxy.ExecuteSchema(tabName);
             return extable;
         }
 
@@ -375,7 +375,7 @@ namespace ApServerProvider
         {
             ExchTable extable = new ExchTable(tabName, "guid");
             string sqlString = " select * from " + tabName + " where 1=0";
-            extable.DataTable = _apProxy.GetDataTable(sqlString);
+            extable.DataTable = ApProxy.GetDataTable(sqlString);
             extable.DataSchema = tabSchema;
             return extable;
         }
@@ -532,7 +532,7 @@ namespace ApServerProvider
                 paramsList.Add(new Hashtable());
             }
             //提交事务处理
-            return _apProxy.ExecuteSqlTransaction(strList, paramsList);
+            return ApProxy.ExecuteSqlTransaction(strList, paramsList);
         }
 
         /// <summary>
@@ -555,7 +555,7 @@ namespace ApServerProvider
             bool flag = false;
             try
             {
-                mespbfile mespbfileTable = new mespbfile(_apProxy);
+                mespbfile mespbfileTable = new mespbfile(ApProxy);
                 mespbfileTable.SaveData(exTable);
                 flag = true;
             }
@@ -571,7 +571,7 @@ namespace ApServerProvider
         /// </summary>
         public static bool FilesDataDel(string guid)
         {
-            mespbfile mespbfileTable = new mespbfile(_apProxy);
+            mespbfile mespbfileTable = new mespbfile(ApProxy);
             return mespbfileTable.Delete(guid);
         }
 
@@ -584,7 +584,7 @@ namespace ApServerProvider
         /// <param name="file_ph">文件路径</param>
         public static void FormFilePathSet(string prog_no, string form_no, string file_ty, string file_ph)
         {
-            string user_no = _apProxy.UserNo;
+            string user_no = ApProxy.UserNo;
             ExchTable extable = ClientLib.ExecuteExchTable("messys06d3", "user_no,prog_no,form_no,file_ty", user_no + "," + prog_no + "," + form_no + "," + file_ty, "");
             if (extable.Eof)
             {
@@ -612,7 +612,7 @@ namespace ApServerProvider
             bool result = false;
             try
             {
-                messys03d1 messys03d1Table = new messys03d1(_apProxy);
+                messys03d1 messys03d1Table = new messys03d1(ApProxy);
                 ExchTable tempTable = new ExchTable();
                 tempTable.DataTable = table;
                 messys03d1Table.SaveData(tempTable);
@@ -632,7 +632,7 @@ namespace ApServerProvider
         /// <returns>保存是否成功</returns>
         public static bool SaveSYS03H(DataTable table)
         {
-            messys03h messys03hTable = new messys03h(_apProxy);
+            messys03h messys03hTable = new messys03h(ApProxy);
             ExchTable tempTable = new ExchTable();
             tempTable.DataTable = table;
             messys03hTable.SaveData(tempTable);
@@ -716,7 +716,7 @@ namespace ApServerProvider
                         SQLString += " and guid <>'" + Literal(guid) + "'";
                     }
                 }
-                object obj = _apProxy.GetScalar(SQLString);
+                object obj = ApProxy.GetScalar(SQLString);
                 if (obj != null)
                 {
                     recordExist.IsRecordExist = true;
@@ -749,7 +749,7 @@ namespace ApServerProvider
         public static string[] DoSure(string tabName, string guid, bool undo)
         {
             string flag = "Y";
-            string suser = _apProxy.UserNo;
+            string suser = ApProxy.UserNo;
             APDateTime aptime = GetAPTime();
             if (undo)
             {
@@ -758,7 +758,7 @@ namespace ApServerProvider
             string strSql = " update " + tabName +
                    " Set rtd_sure='" + flag + "',rtd_suser='" + Literal(suser) + "',rtd_symd='" + aptime.DateYmd + "',rtd_stime='" + aptime.TimeHms + "'" +
                    " where guid='" + Literal(guid) + "'";
-            _apProxy.ExecuteNonQuery(strSql);
+            ApProxy.ExecuteNonQuery(strSql);
             string[] ret = new string[] { flag, suser, aptime.DateYmd, aptime.TimeHms };
             return ret;
         }

@@ -132,7 +132,15 @@ namespace ApServerProvider
         ~RemotingProxy()
         {
             if (_dbProxy != null && !Environment.HasShutdownStarted)
-                _dbProxy.Dispose();
+            {
+                try
+                {
+                    _dbProxy.Dispose();
+                }
+                catch
+                {
+                }
+            }
         }
 
         #region IDatabaseObject 接口
@@ -170,7 +178,7 @@ namespace ApServerProvider
             {
                 iReturn = this._dbProxy.ExecuteNonQuery(SqlString);
             }
-            catch
+            catch (Exception e) when (IsConnectionLost(e))
             {
                 try
                 {
@@ -193,7 +201,7 @@ namespace ApServerProvider
             {
                 iReturn = this._dbProxy.ExecuteNonQuery(SqlString, Parameters);
             }
-            catch
+            catch (Exception e) when (IsConnectionLost(e))
             {
                 try
                 {
@@ -220,7 +228,7 @@ namespace ApServerProvider
             {
                 blnReturn = this._dbProxy.ExecuteSqlTransaction(SqlStrings);
             }
-            catch
+            catch (Exception e) when (IsConnectionLost(e))
             {
                 try
                 {
@@ -243,7 +251,7 @@ namespace ApServerProvider
             {
                 blnReturn = this._dbProxy.ExecuteSqlTransaction(SqlStrings, Parameters);
             }
-            catch
+            catch (Exception e) when (IsConnectionLost(e))
             {
                 try
                 {
@@ -270,7 +278,7 @@ namespace ApServerProvider
             {
                 objReturn = this._dbProxy.GetScalar(SqlString);
             }
-            catch
+            catch (Exception e) when (IsConnectionLost(e))
             {
                 try
                 {
@@ -293,7 +301,7 @@ namespace ApServerProvider
             {
                 objReturn = this._dbProxy.GetScalar(SqlString, Parameters);
             }
-            catch
+            catch (Exception e) when (IsConnectionLost(e))
             {
                 try
                 {
@@ -320,7 +328,7 @@ namespace ApServerProvider
             {
                 Returns = this._dbProxy.Exists(SqlString);
             }
-            catch
+            catch (Exception e) when (IsConnectionLost(e))
             {
                 try
                 {
@@ -343,7 +351,7 @@ namespace ApServerProvider
             {
                 Returns = this._dbProxy.Exists(SqlString, Parameters);
             }
-            catch
+            catch (Exception e) when (IsConnectionLost(e))
             {
                 try
                 {
@@ -370,7 +378,7 @@ namespace ApServerProvider
             {
                 returns = this._dbProxy.GetDataTable(SqlString);
             }
-            catch
+            catch (Exception e) when (IsConnectionLost(e))
             {
                 try
                 {
@@ -393,7 +401,7 @@ namespace ApServerProvider
             {
                 returns = this._dbProxy.GetDataTable(SqlString, Parameters);
             }
-            catch
+            catch (Exception e) when (IsConnectionLost(e))
             {
                 try
                 {
@@ -421,7 +429,7 @@ namespace ApServerProvider
             {
                 returns = this._dbProxy.GetDataSet(SqlString);
             }
-            catch
+            catch (Exception e) when (IsConnectionLost(e))
             {
                 try
                 {
@@ -449,7 +457,7 @@ namespace ApServerProvider
             {
                 returns = this._dbProxy.GetDataSet(SqlString, Parameters);
             }
-            catch
+            catch (Exception e) when (IsConnectionLost(e))
             {
                 try
                 {
@@ -481,6 +489,13 @@ namespace ApServerProvider
             {
                 _dbProxy = this.DatabaseProxy;
             }
+        }
+        /// <summary>
+        /// 远程连接失效(服务器不可达或远程对象已不在)时才换新的数据库代理重试,数据库的错误直接抛给调用者
+        /// </summary>
+        private static bool IsConnectionLost(Exception e)
+        {
+            return e is RemotingException || e is System.Net.Sockets.SocketException;
         }
         /// <summary>
         /// 返回远程工厂对象
@@ -596,7 +611,7 @@ namespace ApServerProvider
             {
                 blnReturn = this._dbProxy.Insert(TableName, Cols);
             }
-            catch
+            catch (Exception e) when (IsConnectionLost(e))
             {
                 try
                 {
@@ -628,7 +643,7 @@ namespace ApServerProvider
             {
                 blnReturn = this._dbProxy.Update(TableName, Cols, Where);
             }
-            catch
+            catch (Exception e) when (IsConnectionLost(e))
             {
                 try
                 {
@@ -656,7 +671,7 @@ namespace ApServerProvider
             {
                 returns = this._dbProxy.ExecuteSotreProcedure(SpName, Parameters);
             }
-            catch
+            catch (Exception e) when (IsConnectionLost(e))
             {
                 try
                 {
@@ -679,7 +694,7 @@ namespace ApServerProvider
             {
                 returns = this._dbProxy.ExecuteSotreProcedure(SpName, Parameters, ref OutParameters);
             }
-            catch
+            catch (Exception e) when (IsConnectionLost(e))
             {
                 try
                 {
@@ -706,6 +721,7 @@ namespace ApServerProvider
             rp.UserName = this.UserName;
             rp.UserNo = this.UserNo;
             rp.Language = this.Language;
+            rp.RoleNo = this.RoleNo;
             rp._pcInformation = this._pcInformation;
             return rp;
         }
@@ -720,7 +736,7 @@ namespace ApServerProvider
             {
                 strReturn = this._dbProxy.Insert(TableName, Cols, ToLower);
             }
-            catch
+            catch (Exception e) when (IsConnectionLost(e))
             {
                 try
                 {
@@ -745,7 +761,7 @@ namespace ApServerProvider
             {
                 strReturn = this._dbProxy.Update(TableName, Cols, Where, ToLower);
             }
-            catch
+            catch (Exception e) when (IsConnectionLost(e))
             {
                 try
                 {
@@ -790,7 +806,7 @@ namespace ApServerProvider
             {
                 strReturn = this._dbProxy.GetQuerySQL(winSource, keysList, valsList, method);
             }
-            catch
+            catch (Exception e) when (IsConnectionLost(e))
             {
                 try
                 {
@@ -814,7 +830,7 @@ namespace ApServerProvider
             {
                 strReturn = this._dbProxy.getUpdateSQLString(exTable, row);
             }
-            catch
+            catch (Exception e) when (IsConnectionLost(e))
             {
                 try
                 {
@@ -837,7 +853,7 @@ namespace ApServerProvider
             {
                 reutrns = this._dbProxy.ExecuteSchema(TableName);
             }
-            catch
+            catch (Exception e) when (IsConnectionLost(e))
             {
                 try
                 {
@@ -860,7 +876,7 @@ namespace ApServerProvider
             {
                 blnReturn = this._dbProxy.UpdateExchTable(ExTable, Row);
             }
-            catch
+            catch (Exception e) when (IsConnectionLost(e))
             {
                 try
                 {

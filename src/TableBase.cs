@@ -314,8 +314,17 @@ namespace ApServerProvider
                         int index = SqlWhere.IndexOf('.');
                         while (index > -1)
                         {
-                            SqlWhere = SqlWhere.Substring(0, index - 1) + SqlWhere.Substring(index + 1);
-                            index = SqlWhere.IndexOf('.');
+                            int start = index;
+                            while (start > 0 && (char.IsLetterOrDigit(SqlWhere[start - 1]) || SqlWhere[start - 1] == '_'))
+                            {
+                                start--;
+                            }
+                            if (start < index && !char.IsDigit(SqlWhere[start]))
+                            {
+                                SqlWhere = SqlWhere.Substring(0, start) + SqlWhere.Substring(index + 1);
+                                index = start - 1;
+                            }
+                            index = SqlWhere.IndexOf('.', index + 1);
                         }
                     }
                 }
@@ -736,6 +745,10 @@ namespace ApServerProvider
                     sudat_period_end = dt.Rows[0][1].ToString();
                 }
             }
+            if (sudat_period.Length == 0)
+            {
+                return ret;
+            }
             DateTime dData = System.DateTime.Parse(sys_date);
             DateTime dPeriod = System.DateTime.Parse(sudat_period);
             DateTime dPeriod_END = System.DateTime.Parse(sudat_period_end);
@@ -865,6 +878,10 @@ namespace ApServerProvider
                         }
                     }
                 }
+                else
+                {
+                    isClsd = ChkClsd(dr);
+                }
                 if (!isClsd)
                 {
                     if (isOK)
@@ -930,14 +947,15 @@ namespace ApServerProvider
                             {
                                 string sqlTrue = "delete from " + TableName + " where guid='" + SqlValue(guid) + "'";
                                 _proxy.ExecuteNonQuery(sqlTrue);
+                                UpdateDeleRes(TableName, "guid", guid);
                             }
                         }
                         else
                         {
                             string sqlTrue = "delete from " + TableName + " where guid='" + SqlValue(guid) + "'";
                             _proxy.ExecuteNonQuery(sqlTrue);
+                            UpdateDeleRes(TableName, "guid", guid);
                         }
-                        UpdateDeleRes(TableName, "guid", guid);
                     }
                 }
             }
@@ -1169,10 +1187,10 @@ namespace ApServerProvider
                 string keyval = "";
                 for (int i = 0; i < skeys.Length; i++)
                 {
-                    keyval += dr[skeys[i]].ToString() + ",";
+                    keyval += dr[sVals[i]].ToString() + ",";
                 }
                 keyval = keyval.Remove(keyval.Length - 1);
-                KeyWhere = AddSQLWhere("", fkt.FKeys, keyval);
+                KeyWhere = AddSQLWhere("", fkt.TblKeys, keyval);
             }
             else
             {
@@ -1222,7 +1240,7 @@ namespace ApServerProvider
                     doc.Load(fileName);
                     XmlNode xNodes = doc.GetElementsByTagName("keyref")[0];
 
-                    XmlNode xn = xNodes.FirstChild;
+                    XmlNode xn = xNodes == null ? null : xNodes.FirstChild;
                     if (xn != null)
                     {
                         XmlAttributeCollection attrList = xn.Attributes;
@@ -1253,6 +1271,13 @@ namespace ApServerProvider
                             tblKeys = attrList["tblKeys"].Value;
                             fkbFilter = attrList["fkbFilter"].Value;
                             fkaFilter = attrList["fkaFilter"].Value;
+                            if (_proxy.DatabaseType == RemotingProxy.DatabaseTypes.MSSql)
+                            {
+                                if (vals.IndexOf("||") > 0)
+                                {
+                                    vals = vals.Replace("||", "+");
+                                }
+                            }
 
                             TableFKLst.Add(new FKeyTbl(keys, table, vals, tblKeys,
                                         fkbFilter, fkaFilter));

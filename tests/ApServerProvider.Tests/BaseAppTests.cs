@@ -35,10 +35,10 @@ namespace ApServerProvider.Tests
             Assert.True(app.Update(Name("B1x"), "where name = 'B1'"));
             Assert.False(app.Update(Name("B1y"), ""));
 
-            DataRow row = app.GetWhere("where name = 'B2' and", RemotingProxy.RecordStatus.All).Rows[0];
+            DataRow row = app.GetWhere("where name = 'B2'", RemotingProxy.RecordStatus.All).Rows[0];
             Assert.True(app.ChangeStatus(false, row));
             Assert.Equal("B1x", Names(app.GetAll(RemotingProxy.RecordStatus.Enable)));
-            Assert.Equal("B2", Names(app.GetWhere("where", RemotingProxy.RecordStatus.Disable)));
+            Assert.Equal("B2", Names(app.GetWhere("where 1=1", RemotingProxy.RecordStatus.Disable)));
             Assert.True(app.Update(Name("B2x"), (int)row["id"]));
             Assert.Equal("B1x,B2x", Names(app.GetAll(RemotingProxy.RecordStatus.All)));
 

@@ -46,7 +46,7 @@ namespace ApServerProvider.Tests
             Assert.True(ClientLib.SaveSYS03H(layout));
             layout.Rows[0]["en"] = "A2";
             ClientLib.SaveSYS03H(layout);
-            ClientLib.ApProxy.Language = "EN";
+            ClientLib.ApProxy.Language = "en";
             DataTable english = ClientLib.FormControlsGet("P06", "F1");
             ClientLib.ApProxy.Language = "GB";
             Assert.Equal("A2", Column(english, "caption"));
@@ -255,6 +255,18 @@ namespace ApServerProvider.Tests
             Assert.Equal("U", Server.Scalar("select rtd_sure from tst_doc where guid = '" + a + "'"));
             ClientLib.LotDoSure("tst_doc", new[] { a, b });
             Assert.Equal("Y,Y", Column(Server.Query("select rtd_sure from tst_doc where doc_no like 'D18%'"), "rtd_sure"));
+
+            RemotingProxy program = ClientLib.ApProxy;
+            ClientLib.ApProxy = null;
+            try
+            {
+                Assert.Equal("ADMIN", ClientLib.DoSure("tst_doc", a, true)[1]);
+            }
+            finally
+            {
+                ClientLib.ApProxy.Dispose();
+                ClientLib.ApProxy = program;
+            }
         }
     }
 }

@@ -106,7 +106,23 @@ namespace ApServerProvider.Tests
             _proxy.BeginTrans(IsolationLevel.ReadCommitted);
             _proxy.ExecuteNonQuery("insert into tst_trans values ('d')");
             _proxy.Commit();
-            Assert.Equal("a,b,d", string.Join(",", Array.ConvertAll(Server.Query("select k from tst_trans order by k").Select(), r => r[0])));
+            _proxy.BeginTrans();
+            _proxy.ExecuteNonQuery("insert into tst_trans values ('e')");
+            Assert.Throws<DataException>(() => _proxy.ExecuteNonQuery("insert into tst_trans values ('e')"));
+            _proxy.Commit();
+            Assert.Equal("a,b,d,e", string.Join(",", Array.ConvertAll(Server.Query("select k from tst_trans order by k").Select(), r => r[0])));
+        }
+
+        [Fact]
+        public void AProxyWhoseServerObjectIsGoneIsFinalizedQuietly()
+        {
+            RemotingProxy proxy = Server.NewProxy();
+            proxy.GetServerTime();
+            proxy.Dispose();
+            GC.ReRegisterForFinalize(proxy);
+            proxy = null;
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
         }
 
         [Fact]

@@ -60,6 +60,10 @@ namespace ApServerProvider.Tests
             ExchTable brow = lines.GetBrow(null, "doc_no = 'D19'", TagDBMoveMethod.First, false);
             Assert.Equal(60, brow.Count);
             Assert.Equal("select * from tst_line where (doc_no = 'D19')", brow.SqlSplit.SqlSelect);
+            ClientLib.ApProxy.ExecuteNonQuery("create or replace view tst_line_v as select * from tst_line");
+            lines.TableView = "tst_line_v";
+            Assert.Equal("0059,0060", Seqs(lines.GetBrow(null, "tl.doc_no = 'D19' and tl.seq_no > 58.5", TagDBMoveMethod.First, false)));
+            lines.TableView = "";
             ExchTable key = lines.GetKeyVal("D19,0007");
             Assert.Equal("I7", key.GetString("item"));
 
@@ -107,10 +111,13 @@ namespace ApServerProvider.Tests
         {
             Server.Run("create table tst_cust (cust_no varchar(30), cust_name varchar(30), city varchar(30))");
             ClientLib.ApProxy.ExecuteNonQuery("insert into tst_cust values ('C1', 'Acme', 'Oslo'), ('C2', 'Zen', 'Rome')");
-            ClientLib.ApProxy.ExecuteNonQuery("insert into tst_doc (doc_no, cust) values ('X19a', 'C1'), ('X19b', 'C2'), ('X19c', 'C9')");
+            Server.Run("create table tst_price (p_cust varchar(30), p_date varchar(10), price varchar(10))");
+            ClientLib.ApProxy.ExecuteNonQuery("insert into tst_price values ('C1', 'd1', '9'), ('C2', 'd2', '8')");
+            ClientLib.ApProxy.ExecuteNonQuery("insert into tst_doc (doc_no, cust, doc_date) values ('X19a', 'C1', 'd1'), ('X19b', 'C2', 'd1'), ('X19c', 'C9', 'd1')");
             Directory.CreateDirectory("tbxml");
             File.WriteAllText(Path.Combine("tbxml", "tb.tst_doc.xml"), "<table><keyref><fk keys=\"cust\" table=\"tst_cust\" " +
-                "vals=\"cust_name,city\" tblKeys=\"cust_no\" fkbFilter=\"\" fkaFilter=\"\" /></keyref><keyexp>" +
+                "vals=\"cust_name,city\" tblKeys=\"cust_no\" fkbFilter=\"\" fkaFilter=\"\" /><fk keys=\"cust,doc_date\" table=\"tst_price\" " +
+                "vals=\"price\" tblKeys=\"p_cust,p_date\" fkbFilter=\"\" fkaFilter=\"\" /></keyref><keyexp>" +
                 "<exp keys=\"label\" vals=\"doc_no + '/' + cust_name\" /></keyexp></table>");
             try
             {
@@ -118,6 +125,7 @@ namespace ApServerProvider.Tests
                 Assert.Equal("Acme,Zen,", string.Join(",", docs.Rows.Cast<DataRow>().Select(r => r["cust_name"])));
                 Assert.Equal("Oslo,Rome,", string.Join(",", docs.Rows.Cast<DataRow>().Select(r => r["city"])));
                 Assert.Equal("X19a/Acme,X19b/Zen,", string.Join(",", docs.Rows.Cast<DataRow>().Select(r => r["label"])));
+                Assert.Equal("9,,", string.Join(",", docs.Rows.Cast<DataRow>().Select(r => r["price"])));
             }
             finally
             {
@@ -212,6 +220,8 @@ namespace ApServerProvider.Tests
             dates.Columns.Add("doc_date");
             Assert.False(closing.ChkClsd(dates.Rows.Add("2026/12/10")));
             Assert.Throws<Exception>(() => closing.ChkClsd(dates.Rows.Add("2027/01/05")));
+            string closed = Insert("tst_doc", "doc_no, doc_date", "'D21H', '2026/11/15'");
+            Assert.Equal("系统已关帐单据不可异动!!", Assert.Throws<Exception>(() => closing.Delete(closed)).Message);
 
             ClientLib.ApProxy.ExecuteNonQuery("insert into messys12d3 values ('tst_doc', 'cust', 'tst_line', 'item')");
             Insert("tst_line", "doc_no, item", "'D21X', 'C21F'");
@@ -223,7 +233,7 @@ namespace ApServerProvider.Tests
             string kept = Insert("tst_doc", "doc_no", "'D21K'");
             docs.TableRowDelete += (sender, e) => e.VailDataOK = false;
             Assert.False(docs.Delete(kept));
-            Assert.Equal(3, Convert.ToInt32(Server.Scalar("select count(*) from tst_doc where doc_no in ('D21C', 'D21F', 'D21K')")));
+            Assert.Equal(4, Convert.ToInt32(Server.Scalar("select count(*) from tst_doc where doc_no in ('D21C', 'D21F', 'D21K', 'D21H')")));
             Assert.NotNull(Server.Scalar("select guid from tst_line where guid = '" + line + "'"));
         }
     }
