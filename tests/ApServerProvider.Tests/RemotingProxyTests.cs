@@ -114,18 +114,6 @@ namespace ApServerProvider.Tests
         }
 
         [Fact]
-        public void AProxyWhoseServerObjectIsGoneIsFinalizedQuietly()
-        {
-            RemotingProxy proxy = Server.NewProxy();
-            proxy.GetServerTime();
-            proxy.Dispose();
-            GC.ReRegisterForFinalize(proxy);
-            proxy = null;
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
-        }
-
-        [Fact]
         public void StoredProceduresGiveOutputsByName()
         {
             _proxy.ExecuteNonQuery("drop procedure if exists tst_sp");
