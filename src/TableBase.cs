@@ -16,11 +16,11 @@ namespace ApServerProvider
     public abstract class TableBase
     {
         private const int BlockSize = 50;
-        private TableRowDeleteEventHander m;
-        private TableBaseErrorEventHander n;
-        private TableRowPackEventHander o;
-        private TableSchemaEventHander p;
-        private TableRowCheckEventHander q;
+        private TableRowDeleteEventHander _tableRowDelete;
+        private TableBaseErrorEventHander _tableBaseError;
+        private TableRowPackEventHander _tableRowPack;
+        private TableSchemaEventHander _tableSchema;
+        private TableRowCheckEventHander _tableRowCheck;
         protected bool isPack;
         private string m_tableName;
         private string m_tableView;
@@ -61,12 +61,12 @@ namespace ApServerProvider
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                this.m = (TableRowDeleteEventHander)MulticastDelegate.Combine(this.m, value);
+                this._tableRowDelete = (TableRowDeleteEventHander)MulticastDelegate.Combine(this._tableRowDelete, value);
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                this.m = (TableRowDeleteEventHander)MulticastDelegate.Remove(this.m, value);
+                this._tableRowDelete = (TableRowDeleteEventHander)MulticastDelegate.Remove(this._tableRowDelete, value);
             }
         }
 
@@ -75,12 +75,12 @@ namespace ApServerProvider
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                this.n = (TableBaseErrorEventHander)MulticastDelegate.Combine(this.n, value);
+                this._tableBaseError = (TableBaseErrorEventHander)MulticastDelegate.Combine(this._tableBaseError, value);
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                this.n = (TableBaseErrorEventHander)MulticastDelegate.Remove(this.n, value);
+                this._tableBaseError = (TableBaseErrorEventHander)MulticastDelegate.Remove(this._tableBaseError, value);
             }
         }
 
@@ -89,12 +89,12 @@ namespace ApServerProvider
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                this.o = (TableRowPackEventHander)MulticastDelegate.Combine(this.o, value);
+                this._tableRowPack = (TableRowPackEventHander)MulticastDelegate.Combine(this._tableRowPack, value);
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                this.o = (TableRowPackEventHander)MulticastDelegate.Remove(this.o, value);
+                this._tableRowPack = (TableRowPackEventHander)MulticastDelegate.Remove(this._tableRowPack, value);
             }
         }
 
@@ -103,12 +103,12 @@ namespace ApServerProvider
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                this.p = (TableSchemaEventHander)MulticastDelegate.Combine(this.p, value);
+                this._tableSchema = (TableSchemaEventHander)MulticastDelegate.Combine(this._tableSchema, value);
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                this.p = (TableSchemaEventHander)MulticastDelegate.Remove(this.p, value);
+                this._tableSchema = (TableSchemaEventHander)MulticastDelegate.Remove(this._tableSchema, value);
             }
         }
 
@@ -117,46 +117,46 @@ namespace ApServerProvider
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                this.q = (TableRowCheckEventHander)MulticastDelegate.Combine(this.q, value);
+                this._tableRowCheck = (TableRowCheckEventHander)MulticastDelegate.Combine(this._tableRowCheck, value);
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                this.q = (TableRowCheckEventHander)MulticastDelegate.Remove(this.q, value);
+                this._tableRowCheck = (TableRowCheckEventHander)MulticastDelegate.Remove(this._tableRowCheck, value);
             }
         }
 
 
         private void OnTableRowCheck(TableRowCheckEventArgs e)
         {
-            if (this.q != null)
+            if (this._tableRowCheck != null)
             {
-                this.q(this, e);
+                this._tableRowCheck(this, e);
             }
         }
 
         private void OnTableRowPack(DataRow dr)
         {
-            if (this.o != null)
+            if (this._tableRowPack != null)
             {
-                this.o(this, dr);
+                this._tableRowPack(this, dr);
             }
         }
 
         private void OnTableSchema(ExchTable dt)
         {
-            if (this.p != null)
+            if (this._tableSchema != null)
             {
                 isPack = true;
-                this.p(this, dt);
+                this._tableSchema(this, dt);
             }
         }
 
         private void OnTableRowDelete(TableRowDeleteEventArgs e)
         {
-            if (this.m != null)
+            if (this._tableRowDelete != null)
             {
-                this.m(this, e);
+                this._tableRowDelete(this, e);
             }
         }
         /// <summary>
