@@ -298,7 +298,7 @@ namespace ApServerProvider
                 {
                     sqlSelect = "select * from " + TableView;
                     string[] ss = strKeys.Split(',');
-                    string _old = "";
+                    string plainKeys = "";
                     for (int i = 0; i < ss.Length; ++i)
                     {
                         string s = ss[i];
@@ -306,9 +306,9 @@ namespace ApServerProvider
                         {
                             s = s.Substring(s.IndexOf('.') + 1);
                         }
-                        _old += s + ",";
+                        plainKeys += s + ",";
                     }
-                    strKeys = _old.Substring(0, _old.Length - 1);
+                    strKeys = plainKeys.Substring(0, plainKeys.Length - 1);
                     if (SqlWhere.Length > 0)
                     {
                         int index = SqlWhere.IndexOf('.');
@@ -591,11 +591,7 @@ namespace ApServerProvider
         public virtual ExchTable SaveData(ExchTable exdt)
         {
             ExchTable ext = null;
-            bool isVailDataOK = false;
-
-            string fold_name;
-            fold_name = "ret_flg,ret_msg,org_no,rtd_user";
-            isVailDataOK = true;
+            bool isVailDataOK = true;
             for (int k=0;k< exdt.Count;k++)
             {
                 ext = ClientLib.AssignToExchTable(TableName, exdt.DataTable.Rows[k]);
@@ -1159,8 +1155,8 @@ namespace ApServerProvider
                     DataTable dtFK = _proxy.GetDataTable(sqlSelect);
                     foreach (DataColumn dc in dtFK.Columns)
                     {
-                        string tableName = dc.ColumnName;
-                        DataColumn dcAdd = new DataColumn(tableName);
+                        string columnName = dc.ColumnName;
+                        DataColumn dcAdd = new DataColumn(columnName);
                         tableH.DataTable.Columns.Add(dcAdd);
                     }
                     dtFK.Dispose();
@@ -1169,10 +1165,10 @@ namespace ApServerProvider
                 {
                     string sRkey = (string)TableRKLst[m];
                     string[] ssR = sRkey.Split('=');
-                    string tableName = ssR[0];
-                    DataColumn dcAdd = new DataColumn(tableName);
+                    string columnName = ssR[0];
+                    DataColumn dcAdd = new DataColumn(columnName);
                     tableH.DataTable.Columns.Add(dcAdd);
-                    tableH.DataTable.Columns[tableName].Expression = ssR[1];
+                    tableH.DataTable.Columns[columnName].Expression = ssR[1];
                 }
             }
             OnTableSchema(tableH);
@@ -1212,8 +1208,7 @@ namespace ApServerProvider
                 sqlStr.Append(" and (" + fkt.FKafilter + ")");
             }
 
-            string sss = sqlStr.ToString();
-            DataTable fkVal = _proxy.GetDataTable(sss);
+            DataTable fkVal = _proxy.GetDataTable(sqlStr.ToString());
             if (fkVal != null)
             {
                 if (fkVal.Rows.Count > 0)
