@@ -64,11 +64,11 @@ namespace ApServerProvider
                     FieldNameList += ",gb caption ";
                     break;
             }
-            string strWhere = FieldNameList +
+            string sqlString = FieldNameList +
                 " from messys03h " +
                 " where prog_no='" + Literal(prog_no) + "'" +
                 "   and form_no='" + Literal(form_no) + "'";
-            return ApProxy.GetDataTable(strWhere);
+            return ApProxy.GetDataTable(sqlString);
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace ApServerProvider
                 obj.Qurem = dr[2].ToString();
                 obj.Quval = dr[3].ToString();
                 string chk = dr[4].ToString();
-                obj.Quchk = (chk == "Y") ? true : false;
+                obj.Quchk = chk == "Y";
                 ls.Add(obj);
             }
             return ls.ToArray();
@@ -408,8 +408,6 @@ namespace ApServerProvider
         /// <returns>生成的自动编号autono</returns>
         public static string AutoNOA(string Sys_Date, string Sys_Id, string Sys_Code, string TableName, string KeyCode, string valueList)
         {
-            string user_no = ApProxy.UserNo;
-            string lang = ApProxy.Language;
             #region Stored Procedure Parameters
             List<StoreProcedureParameter> paras = new List<StoreProcedureParameter>();
             paras.Add(new StoreProcedureParameter(DbType.String, ParameterDirection.Output, "autono", 20));
@@ -512,7 +510,6 @@ namespace ApServerProvider
                 //1.第一次先让SEQ成为不可能值，以防止某些DB不允许唯一索引数值重复的情况。
                 int iTempSeqNo = iMaxSeqNo - p;
                 string[] vars = (string[])seqList[i];
-                string pSeqNo = vars[0];
                 string pSortNo = iTempSeqNo.ToString("0000");
                 string guid = vars[2];
                 string strTemp = "update " + tabName + " set " + tabSeqno + "='" + pSortNo + "' where guid='" + Literal(guid) + "'";
@@ -524,7 +521,6 @@ namespace ApServerProvider
             for (int i = 0; i < seqList.Count; i++)
             {
                 string[] vars = (string[])seqList[i];
-                string pSeqNo = vars[0];
                 string pSortNo = vars[1];
                 string guid = vars[2];
                 string strTemp = "update " + tabName + " set " + tabSeqno + "='" + Literal(pSortNo) + "' where guid='" + Literal(guid) + "'";

@@ -516,7 +516,7 @@ namespace ApServerProvider
                 }
                 IFactory remoteClass = (IFactory)Activator.GetObject(
                 typeof(IFactory), sPath);
-                return (IFactory)remoteClass;
+                return remoteClass;
             }
         }
         /// <summary>
@@ -847,25 +847,25 @@ namespace ApServerProvider
 
         public DataTable ExecuteSchema(string TableName)
         {
-            DataTable reutrns = null;
+            DataTable returns = null;
             this.CheckIsValid();
             try
             {
-                reutrns = this._dbProxy.ExecuteSchema(TableName);
+                returns = this._dbProxy.ExecuteSchema(TableName);
             }
             catch (Exception e) when (IsConnectionLost(e))
             {
                 try
                 {
                     this._dbProxy = this.DatabaseProxy;
-                    reutrns = this._dbProxy.ExecuteSchema(TableName);
+                    returns = this._dbProxy.ExecuteSchema(TableName);
                 }
                 catch (Exception ex)
                 {
                     throw ex;
                 }
             }
-            return reutrns;
+            return returns;
         }
 
         public bool UpdateExchTable(ExchTable ExTable, int Row)
@@ -893,20 +893,20 @@ namespace ApServerProvider
 
         public string GetStatusString(RecordStatus status)
         {
-            string Me_DB_EnableString = string.Empty;
+            string enableString = string.Empty;
             switch (status)
             {
                 case RecordStatus.Enable:
-                    Me_DB_EnableString = " Enabled='Y'";
+                    enableString = " Enabled='Y'";
                     break;
                 case RecordStatus.Disable:
-                    Me_DB_EnableString = " Enabled='N'";
+                    enableString = " Enabled='N'";
                     break;
                 case RecordStatus.All:
-                    Me_DB_EnableString = " Enabled in ('Y','N')";
+                    enableString = " Enabled in ('Y','N')";
                     break;
             }
-            return Me_DB_EnableString;
+            return enableString;
         }
     }
 }
