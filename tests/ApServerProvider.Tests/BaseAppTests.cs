@@ -6,7 +6,7 @@ using Xunit;
 namespace ApServerProvider.Tests
 {
     /// <summary>
-    /// Job 22: BaseApp on the caller's table, by its enabled flag.
+    /// BaseApp on the caller's table, by its enabled flag.
     /// </summary>
     [Collection("server")]
     public class BaseAppTests

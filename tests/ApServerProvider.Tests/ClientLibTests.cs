@@ -8,7 +8,7 @@ using Xunit;
 namespace ApServerProvider.Tests
 {
     /// <summary>
-    /// Jobs 6-18: the static calls of ClientLib that the forms use.
+    /// The static calls of ClientLib that the forms use.
     /// </summary>
     [Collection("server")]
     public class ClientLibTests

@@ -10,7 +10,7 @@ using Xunit;
 namespace ApServerProvider.Tests
 {
     /// <summary>
-    /// Jobs 1-5: connecting, plain SQL, inserts and updates by columns, transactions, stored procedures.
+    /// Connecting, plain SQL, inserts and updates by columns, transactions, stored procedures.
     /// </summary>
     [Collection("server")]
     public class RemotingProxyTests

@@ -8,7 +8,7 @@ using Xunit;
 namespace ApServerProvider.Tests
 {
     /// <summary>
-    /// Jobs 13-15 and 19-21 through TableBase: reading, saving with numbers and sequences, deleting.
+    /// TableBase: reading, saving with numbers and sequences, deleting.
     /// </summary>
     [Collection("server")]
     public class TableBaseTests
