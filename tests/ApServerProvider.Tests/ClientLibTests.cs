@@ -27,18 +27,6 @@ namespace ApServerProvider.Tests
             return table;
         }
 
-        private static string Column(DataTable table, string column)
-        {
-            return string.Join(",", table.Rows.Cast<DataRow>().Select(r => r[column].ToString()));
-        }
-
-        private static string NewDoc(string docNo)
-        {
-            string guid = Guid.NewGuid().ToString();
-            ClientLib.ApProxy.ExecuteNonQuery("insert into tst_doc (guid, doc_no, cust) values ('" + guid + "', '" + docNo + "', 'C1')");
-            return guid;
-        }
-
         [Fact]
         public void FormLayoutIsSavedAndReadBackByLanguage()
         {
@@ -49,8 +37,8 @@ namespace ApServerProvider.Tests
             ClientLib.ApProxy.Language = "en";
             DataTable english = ClientLib.FormControlsGet("P06", "F1");
             ClientLib.ApProxy.Language = "GB";
-            Assert.Equal("A2", Column(english, "caption"));
-            Assert.Equal("甲", Column(ClientLib.FormControlsGet("P06", "F1"), "caption"));
+            Assert.Equal("A2", Server.Column(english, "caption"));
+            Assert.Equal("甲", Server.Column(ClientLib.FormControlsGet("P06", "F1"), "caption"));
             Assert.Equal("TESTER", Server.Scalar("select rtd_luser from messys03h where prog_no = 'P06'"));
 
             DataTable grid = Rows("guid,prog_no,form_no,obj_no,col_index,gb", new object[] { "", "P06", "F1", "dg1", "1", "客户" });
@@ -67,14 +55,14 @@ namespace ApServerProvider.Tests
                 "('P07', 'F1', 'dg1', 2, 'item', '品名', 'Item'), ('P07', 'F1', 'dg1', 1, 'cust', '客户', 'Customer'), " +
                 "('P07', 'F1', 'dg2', 1, 'x', 'x', 'x')");
             DataTable rights = ClientLib.RoleRigthGet("P07", "F1");
-            Assert.Equal("txtCust,btnSave", Column(rights, "obj_no"));
-            Assert.Equal("Y,N", Column(rights, "enable"));
+            Assert.Equal("txtCust,btnSave", Server.Column(rights, "obj_no"));
+            Assert.Equal("Y,N", Server.Column(rights, "enable"));
             Assert.Equal("TESTER", rights.Rows[0]["user_no"]);
-            Assert.Equal("cust", Column(ClientLib.FormQueryFldGet("P07", "F1"), "map_name"));
+            Assert.Equal("cust", Server.Column(ClientLib.FormQueryFldGet("P07", "F1"), "map_name"));
             ClientLib.ApProxy.Language = "EN";
             DataTable grid = ClientLib.FormGridStyleGet("P07", "F1", "dg1");
             ClientLib.ApProxy.Language = "GB";
-            Assert.Equal("Customer,Item", Column(grid, "caption"));
+            Assert.Equal("Customer,Item", Server.Column(grid, "caption"));
         }
 
         [Fact]
@@ -121,16 +109,16 @@ namespace ApServerProvider.Tests
             Assert.Equal(2, ClientLib.ExecuteQuery("select * from messys17h where enmkey = 'status'").Rows.Count);
             Hashtable p = new Hashtable();
             p["key"] = "kind";
-            Assert.Equal("A", Column(ClientLib.ExecuteQuery("select enmvalue from messys17h where enmkey = @key", p), "enmvalue"));
-            Assert.Equal("Closed", Column(ClientLib.GetEnmValue("STATUS", "2"), "enmvalue"));
-            Assert.Equal("2,1", Column(ClientLib.GetDataValue("select * from messys17h where enmcode in ('1', '2') order by enmcode desc", "enmkey", "status"), "enmcode"));
-            Assert.Equal("A", Column(ClientLib.GetDataValue("select enmvalue from messys17h order by enmvalue", "enmkey,enmcode", "kind,1"), "enmvalue"));
+            Assert.Equal("A", Server.Column(ClientLib.ExecuteQuery("select enmvalue from messys17h where enmkey = @key", p), "enmvalue"));
+            Assert.Equal("Closed", Server.Column(ClientLib.GetEnmValue("STATUS", "2"), "enmvalue"));
+            Assert.Equal("2,1", Server.Column(ClientLib.GetDataValue("select * from messys17h where enmcode in ('1', '2') order by enmcode desc", "enmkey", "status"), "enmcode"));
+            Assert.Equal("A", Server.Column(ClientLib.GetDataValue("select enmvalue from messys17h order by enmvalue", "enmkey,enmcode", "kind,1"), "enmvalue"));
         }
 
         [Fact]
         public void IsRecordExistLeavesOutTheRowsOwnGuidAndReportsDifferentCounts()
         {
-            string guid = NewDoc("D11");
+            string guid = Server.Insert("tst_doc", "doc_no, cust", "'D11', 'C1'");
             Assert.True(ClientLib.IsRecordExist("tst_doc", "doc_no", "D11", null).IsRecordExist);
             Assert.False(ClientLib.IsRecordExist("tst_doc", "doc_no", "D11", guid).IsRecordExist);
             Assert.True(ClientLib.IsRecordExist("tst_doc", "doc_no,cust", "D11,C1", "").IsRecordExist);
@@ -142,14 +130,14 @@ namespace ApServerProvider.Tests
         [Fact]
         public void ExchTablesLoadWithRowsSqlAndSchema()
         {
-            string guid = NewDoc("D12a");
-            NewDoc("D12b");
+            string guid = Server.Insert("tst_doc", "doc_no, cust", "'D12a', 'C1'");
+            Server.Insert("tst_doc", "doc_no, cust", "'D12b', 'C1'");
             string sql = "select * from tst_doc where doc_no like 'D12%' order by doc_no";
             ExchTable last = ClientLib.ExecuteExchTable("tst_doc", "doc_no", sql, TagDBMoveMethod.Last);
             Assert.Equal(2, last.Count);
             Assert.Equal("D12b", last.GetString("doc_no"));
             Assert.Equal(sql, last.SqlString);
-            Assert.Contains("doc_date", Column(last.DataSchema, "column_name").Split(','));
+            Assert.Contains("doc_date", Server.Column(last.DataSchema, "column_name").Split(','));
             ExchTable byKey = ClientLib.ExecuteExchTable("tst_doc", "doc_no", "D12a", "");
             Assert.Equal(guid, byKey.GetString("guid"));
             Assert.Equal("D12a", ClientLib.ExecuteExchTable("tst_doc", "doc_no", sql).GetString("doc_no"));
@@ -177,8 +165,8 @@ namespace ApServerProvider.Tests
             ext["doc_no"] = "D13b";
             ClientLib.ExecuteUpdate(ext);
             DataTable rows = Server.Query("select * from tst_doc where doc_no like 'D13%' order by doc_no");
-            Assert.Equal("TESTER,TESTER", Column(rows, "rtd_user"));
-            Assert.Equal("ORG1,ORG1", Column(rows, "org_no"));
+            Assert.Equal("TESTER,TESTER", Server.Column(rows, "rtd_user"));
+            Assert.Equal("ORG1,ORG1", Server.Column(rows, "org_no"));
             Assert.Equal(ClientLib.GetAPTime().DateYmd, rows.Rows[1]["rtd_ymd"]);
 
             ExchTable one = ClientLib.ExecuteExchTable("tst_doc", "doc_no", "D13a", "");
@@ -211,7 +199,7 @@ namespace ApServerProvider.Tests
                 seqList.Add(new[] { "000" + (i + 1), "000" + (3 - i), guids[i] });
             }
             Assert.True(ClientLib.SeqReindex("tst_line", "seq_no", seqList));
-            Assert.Equal("I2,I1,I0", Column(Server.Query("select item from tst_line where doc_no = 'D15' order by seq_no"), "item"));
+            Assert.Equal("I2,I1,I0", Server.Column(Server.Query("select item from tst_line where doc_no = 'D15' order by seq_no"), "item"));
         }
 
         [Fact]
@@ -238,15 +226,15 @@ namespace ApServerProvider.Tests
             ClientLib.FormFilePathSet("P17", "F1", "xls", "/tmp/a.xls");
             ClientLib.FormFilePathSet("P17", "F1", "xls", "/tmp/b.xls");
             DataTable rows = Server.Query("select * from messys06d3 where prog_no = 'P17'");
-            Assert.Equal("/tmp/b.xls", Column(rows, "file_ph"));
+            Assert.Equal("/tmp/b.xls", Server.Column(rows, "file_ph"));
             Assert.Equal("TESTER", rows.Rows[0]["rtd_luser"]);
         }
 
         [Fact]
         public void DoSureConfirmsAndUndoes()
         {
-            string a = NewDoc("D18a");
-            string b = NewDoc("D18b");
+            string a = Server.Insert("tst_doc", "doc_no, cust", "'D18a', 'C1'");
+            string b = Server.Insert("tst_doc", "doc_no, cust", "'D18b', 'C1'");
             string[] sure = ClientLib.DoSure("tst_doc", a, false);
             Assert.Equal("Y", sure[0]);
             DataRow row = Server.Query("select * from tst_doc where guid = '" + a + "'").Rows[0];
@@ -254,7 +242,7 @@ namespace ApServerProvider.Tests
             Assert.Equal("U", ClientLib.DoSure("tst_doc", a, true)[0]);
             Assert.Equal("U", Server.Scalar("select rtd_sure from tst_doc where guid = '" + a + "'"));
             ClientLib.LotDoSure("tst_doc", new[] { a, b });
-            Assert.Equal("Y,Y", Column(Server.Query("select rtd_sure from tst_doc where doc_no like 'D18%'"), "rtd_sure"));
+            Assert.Equal("Y,Y", Server.Column(Server.Query("select rtd_sure from tst_doc where doc_no like 'D18%'"), "rtd_sure"));
 
             RemotingProxy program = ClientLib.ApProxy;
             ClientLib.ApProxy = null;

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using ApServerProvider;
 using Xunit;
 
@@ -53,6 +54,24 @@ namespace ApServerProvider.Tests
         public static object Scalar(string sql)
         {
             return ClientLib.ApProxy.GetScalar(sql);
+        }
+
+        /// <summary>
+        /// Inserts a row with a new guid and returns the guid.
+        /// </summary>
+        public static string Insert(string table, string columns, string values)
+        {
+            string guid = Guid.NewGuid().ToString();
+            ClientLib.ApProxy.ExecuteNonQuery("insert into " + table + " (guid, " + columns + ") values ('" + guid + "', " + values + ")");
+            return guid;
+        }
+
+        /// <summary>
+        /// One column's values, joined by commas.
+        /// </summary>
+        public static string Column(DataTable table, string column)
+        {
+            return string.Join(",", table.Rows.Cast<DataRow>().Select(r => r[column].ToString()));
         }
 
         public void Dispose()

@@ -15,14 +15,7 @@ namespace ApServerProvider.Tests
     {
         private static string Seqs(ExchTable ext)
         {
-            return string.Join(",", ext.DataTable.Rows.Cast<DataRow>().Select(r => r["seq_no"].ToString()));
-        }
-
-        private static string Insert(string table, string columns, string values)
-        {
-            string guid = Guid.NewGuid().ToString();
-            ClientLib.ApProxy.ExecuteNonQuery("insert into " + table + " (guid, " + columns + ") values ('" + guid + "', " + values + ")");
-            return guid;
+            return Server.Column(ext.DataTable, "seq_no");
         }
 
         private static ExchTable NewRow(string table, params string[] columnsAndValues)
@@ -180,8 +173,8 @@ namespace ApServerProvider.Tests
         [Fact]
         public void DeleteRemovesRowsAndDetailsAndRecordsThem()
         {
-            string guid = Insert("tst_doc", "doc_no", "'E21'");
-            Insert("tst_line", "doc_no, seq_no", "'E21', '0001'");
+            string guid = Server.Insert("tst_doc", "doc_no", "'E21'");
+            Server.Insert("tst_line", "doc_no, seq_no", "'E21', '0001'");
             DocTable docs = new DocTable();
             docs.TabDetail = "tst_line";
             string deleted = null;
@@ -191,11 +184,11 @@ namespace ApServerProvider.Tests
             Assert.Null(Server.Scalar("select guid from tst_line where doc_no = 'E21'"));
             Assert.Equal("tst_doc", Server.Scalar("select tab_name from mesres01h where tab_vals = '" + guid + "'"));
 
-            Assert.True(docs.Delete(docs.GetGuid(Insert("tst_doc", "doc_no", "'E21b'"))));
-            Assert.True(docs.Delete(null, Insert("tst_doc", "doc_no", "'E21c'")));
-            Insert("tst_doc", "doc_no", "'E21e'");
+            Assert.True(docs.Delete(docs.GetGuid(Server.Insert("tst_doc", "doc_no", "'E21b'"))));
+            Assert.True(docs.Delete(null, Server.Insert("tst_doc", "doc_no", "'E21c'")));
+            Server.Insert("tst_doc", "doc_no", "'E21e'");
             Assert.True(docs.Delete(docs.GetKeyVal("E21e"), null));
-            Insert("tst_doc", "doc_no, cust", "'E21d', 'C21'");
+            Server.Insert("tst_doc", "doc_no, cust", "'E21d', 'C21'");
             docs.Delete("tst_doc", "doc_no,cust", "E21d,C21");
             Assert.Null(Server.Scalar("select guid from tst_doc where doc_no like 'E21%'"));
             Assert.Equal("doc_no,cust", Server.Scalar("select tab_keys from mesres01h where tab_vals = 'E21d,C21'"));
@@ -205,8 +198,8 @@ namespace ApServerProvider.Tests
         public void DeleteIsRefusedByAClosedPeriodAUsedRowOrTheDeleteEvent()
         {
             ClientLib.ApProxy.ExecuteNonQuery("insert into maesys18h values ('S21', '2026/11/30', '2026/12/31')");
-            Insert("tst_doc", "doc_no, doc_date", "'D21C', '2026/11/15'");
-            string line = Insert("tst_line", "doc_no, seq_no", "'D21C', '0001'");
+            Server.Insert("tst_doc", "doc_no, doc_date", "'D21C', '2026/11/15'");
+            string line = Server.Insert("tst_line", "doc_no, seq_no", "'D21C', '0001'");
             LineTable lines = new LineTable();
             lines.TableH = new DocTable();
             lines.TableH.TabSysId = "S21";
@@ -220,17 +213,17 @@ namespace ApServerProvider.Tests
             dates.Columns.Add("doc_date");
             Assert.False(closing.ChkClsd(dates.Rows.Add("2026/12/10")));
             Assert.Throws<Exception>(() => closing.ChkClsd(dates.Rows.Add("2027/01/05")));
-            string closed = Insert("tst_doc", "doc_no, doc_date", "'D21H', '2026/11/15'");
+            string closed = Server.Insert("tst_doc", "doc_no, doc_date", "'D21H', '2026/11/15'");
             Assert.Equal("系统已关帐单据不可异动!!", Assert.Throws<Exception>(() => closing.Delete(closed)).Message);
 
             ClientLib.ApProxy.ExecuteNonQuery("insert into messys12d3 values ('tst_doc', 'cust', 'tst_line', 'item')");
-            Insert("tst_line", "doc_no, item", "'D21X', 'C21F'");
-            string used = Insert("tst_doc", "doc_no, cust", "'D21F', 'C21F'");
+            Server.Insert("tst_line", "doc_no, item", "'D21X', 'C21F'");
+            string used = Server.Insert("tst_doc", "doc_no, cust", "'D21F', 'C21F'");
             DocTable docs = new DocTable();
             Assert.Equal("此笔资料有使用不得删除!!", Assert.Throws<Exception>(() => docs.Delete(used)).Message);
             Assert.Contains("此笔资料有使用不得删除!!", File.ReadAllText(Path.Combine("c:", "DBAccessError.Log")));
 
-            string kept = Insert("tst_doc", "doc_no", "'D21K'");
+            string kept = Server.Insert("tst_doc", "doc_no", "'D21K'");
             docs.TableRowDelete += (sender, e) => e.VailDataOK = false;
             Assert.False(docs.Delete(kept));
             Assert.Equal(4, Convert.ToInt32(Server.Scalar("select count(*) from tst_doc where doc_no in ('D21C', 'D21F', 'D21K', 'D21H')")));
